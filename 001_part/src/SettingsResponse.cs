@@ -1,0 +1,33 @@
+using System;
+using System.Collections;
+
+public class SettingsResponse : Response
+{
+    public Hashtable gameSettingData;
+
+    public SettingsResponse()
+        : base()
+    {
+    }
+
+    public override void FromJson(Hashtable json)
+    {
+        base.FromJson(json);
+
+        if (json.Contains("d"))
+        {
+            gameSettingData = (Hashtable) json["d"];
+        }
+        if (json.Contains("z"))
+        {
+            // "z" goes straight into the static GameSettings.Z while parsing, not into this
+            // response.
+            GameSettings.Z = MiniJsonExtensions.GetInt32(json, "z");
+        }
+    }
+
+    public override void ToJsonObject(Hashtable json)
+    {
+        throw new NotSupportedException();
+    }
+}
