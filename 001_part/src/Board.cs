@@ -1309,7 +1309,7 @@ public class Board : MonoBehaviour
         fsa.SetState(spawnPlayerState);
     }
 
-    public void ForeachTile(Callback<Tile> callback, bool shuffle)
+    public void ForeachTile(Callback<Tile> callback, bool shuffle = false)
     {
         // Without shuffle the live list is passed, so the callback must not add or remove board
         // tiles.
