@@ -1,0 +1,9 @@
+public enum TileState
+{
+    NONE,
+    FREE,
+    MOVABLE,
+    OCCUPIED,
+    PLAYER,
+    UNAVAILABLE,
+}

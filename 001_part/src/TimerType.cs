@@ -1,0 +1,5 @@
+public enum TimerType
+{
+    Digital,
+    Seconds,
+}
