@@ -59,7 +59,7 @@ public class GameController : MonoBehaviour
 
     private Tile currTile;
     private Tile lastTile;
-    private bool gameWasFinished;
+    private bool gameWasFinished = true;
     private GameMode _gameMode;
 
     private GameMode gameMode
