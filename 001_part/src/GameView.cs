@@ -77,6 +77,8 @@ public class GameView : BaseView {
 		base.Start();
 
 		GameController.Instance.onGameInitialized += OnGameInitialized;
+		// The first game is initialized before this view first starts, so its flags are taken here.
+		OnGameInitialized();
 
 		if ( !mStarted2 ) {
 			mStarted2 = true;
