@@ -1055,12 +1055,12 @@ public class GameController : MonoBehaviour
 
     private void StoreCurrentGame()
     {
-        //disable store for tutorial
-        if (gameMode == GameMode.Tutorial) return;
+        //disable store for tutorial, and away from the game view (the menus hold no game to store)
+        if (gameMode == GameMode.Tutorial || MainViewManager.Instance.GetCurrentView() != MainViewManager.Instance.gameView) return;
 
-        // A blocked board is never saved and any old save is removed, so resuming cannot land in a
-        // game with no moves.
-        if (Board.Instance.GetAvailableTiles().Count <= 0)
+        // A blocked or timed-out board is never saved and any old save is removed, so resuming
+        // cannot land in a finished game.
+        if (Board.Instance.GetAvailableTiles().Count <= 0 || gameMode == GameMode.Timed && TimeLeft <= 0)
         {
             UserPrefs.ClearStoredGame(gameMode);
             return;
