@@ -222,9 +222,10 @@ public class Scene
         }
 
         var timeGo = Go("TimeLabel", gameGo);
-        gc.timeLabel = timeGo;
         var tl = timeLeft = timeGo.AddComponent<TimeLeftLabel>();
         tl.label = Label("Time", timeGo);
+        // The time text is hidden in Endless; the message shows in the same label in both modes.
+        gc.timeLabel = tl.label.gameObject;
         tl.labelScale = Tween<TweenScale>(tl.label.gameObject, 0.3f);
         tl.labelScale.from = Vector3.zero;
         var border = Sprite("MessageBorder", timeGo).gameObject;
