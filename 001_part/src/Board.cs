@@ -530,11 +530,6 @@ public class Board : MonoBehaviour
             {
                 var lastWay = new LinkedList<Tile>(way);
                 allWays.Add(lastWay);
-                
-                if (way.Count > 0)
-                {
-                    way.Remove(last);
-                }
             }
             return;
         }
@@ -552,6 +547,7 @@ public class Board : MonoBehaviour
                 FindWays(tile, way, startTile, deep, ref allWays);
             }
         }
+        way.RemoveLast();
     }
 
     private List<LinkedList<Tile>> FilterAllWays(List<LinkedList<Tile>> allWays)
