@@ -170,7 +170,7 @@ public class GameEndTests
     }
 
     [Fact]
-    public void NoWayOutEndsTheGameWithoutSaveMe()
+    public void NoWayOutEndsTheGameAndSaveMeBurnsOnlyCellsOnAWay()
     {
         using (var host = Start("Endless"))
         {
@@ -195,9 +195,13 @@ public class GameEndTests
             Assert.Contains("GameEndPopup:", screen);
             Assert.DoesNotContain("SaveMePopup", screen);
 
-            // One cell two jumps away freed: a way.
-            Board.Instance.GetTile(3, 3).State = TileState.FREE;
+            // A free cell two jumps away through (2, 1) only: a way, and save me burns (2, 1), not (1, 2).
+            Board.Instance.GetTile(4, 2).State = TileState.FREE;
             Assert.True(Board.Instance.IsWay(corner));
+            Board.Instance.ClearPlayersWay(corner);
+            host.Execute("wait 1");
+            Assert.Equal(TileState.OCCUPIED, Board.Instance.GetTile(1, 2).State);
+            Assert.NotEqual(TileState.OCCUPIED, Board.Instance.GetTile(2, 1).State);
         }
     }
 
