@@ -374,6 +374,15 @@ public class Host : IDisposable
                 .Select(l => "\"" + l.text + "\"");
             sb.Append("  ").Append(go.GetComponent<Popup>().GetType().Name).Append(": ").Append(string.Join(" ", texts)).Append('\n');
         }
+        var log = Logger.Instance;
+        if (log != null && log.label.gameObject.activeInHierarchy)
+        {
+            sb.Append("log:\n");
+            foreach (string l in log.label.text.Split('\n').Where(t => t.Length > 0))
+            {
+                sb.Append("  ").Append(l).Append('\n');
+            }
+        }
         sb.Append("banner: ").Append(BannerState()).Append('\n');
 
         var all = StandIn.Lines;

@@ -111,10 +111,10 @@ public class Scene
         s.Root("ScreenOrientation").AddComponent<ScreenOrientationFix>();
 
         var ui = s.Root("UI");
-        var bg = Go("Background", ui);
+        var bg = View("Background", ui);
         bg.AddComponent<UIGradientTexture>();
         bg.AddComponent<UIThemeUpdater>().updateProperty = ThemeUpdateFlag.gradient1;
-        var frame = Go("Frame", ui);
+        var frame = View("Frame", ui);
         var frameSprite = frame.AddComponent<UIIngameFrame>();
         typeof(UIIngameFrame).GetField("mBorderSize", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(frameSprite, 8);
         frame.AddComponent<UIThemeUpdater>().updateProperty = ThemeUpdateFlag.color1;

@@ -90,7 +90,7 @@ public class GameAnalyticsManager : AnalyticsInterface
                     // Convert.ToSingle throws if a value is not numeric. This can only happen when
                     // more than one non-numeric value is present, because only the last one is
                     // kept as the label.
-                    GameAnalytics.NewDesignEvent(eventName + ":" + (!string.IsNullOrEmpty(val) ? levelNumber + ":" : string.Empty) + (!string.IsNullOrEmpty(val) ? val + ":" : string.Empty) + pair.Key, System.Convert.ToSingle(keyvalue));
+                    GameAnalytics.NewDesignEvent(eventName + ":" + (!string.IsNullOrEmpty(levelNumber) ? levelNumber + ":" : string.Empty) + (!string.IsNullOrEmpty(val) ? val + ":" : string.Empty) + pair.Key, System.Convert.ToSingle(keyvalue));
                 }
             }
         }

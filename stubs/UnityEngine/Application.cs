@@ -199,7 +199,8 @@ namespace UnityEngine
             get { return 1280; }
         }
 
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
+        // The device turns the screen with its sensor until a script sets an orientation.
+        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.AutoRotation;
     }
 
     public static class Input

@@ -109,7 +109,7 @@ namespace UnityEngine
             Input.Reset();
             Application.Reset();
             PlayerPrefs.Reload();
-            Screen.orientation = ScreenOrientation.Portrait;
+            Screen.orientation = ScreenOrientation.AutoRotation;
             Social.Active = null;
             StandIn.Clear();
         }
