@@ -22,7 +22,7 @@ public class TutorialTests
 
     static string[] TutorialEvents(int since)
     {
-        return GameAnalytics.Events.Skip(since).Select(e => e.Split(new[] { "::" }, StringSplitOptions.None)[0])
+        return GameAnalytics.Events.Skip(since).Select(e => e.Split(new[] { ":Tutorial:" }, StringSplitOptions.None)[0])
             .Where(e => e.StartsWith("design Tutorial:")).Distinct().ToArray();
     }
 
