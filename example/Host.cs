@@ -107,14 +107,16 @@ public class Host : IDisposable
     /// <summary>
     /// Frames until the board, the player, the views and the one-shot tweens have been idle for a
     /// few frames (coroutines waiting on them resume a frame later) and no request waits for the
-    /// server; at most SettleSeconds of game time.
+    /// server; at most SettleSeconds of game time, or longer while a request waits (real time,
+    /// up to Request.Timeout).
     /// </summary>
     public void Settle()
     {
         int quiet = 0;
-        for (float t = 0f; quiet < 3 && t < SettleSeconds; t += Engine.FrameTime)
+        var real = System.Diagnostics.Stopwatch.StartNew();
+        for (float t = 0f; quiet < 3 && (t < SettleSeconds || Waiting() && real.Elapsed.TotalSeconds < Request.Timeout); t += Engine.FrameTime)
         {
-            if (UnityEngine.Object.FindObjectOfType<Request>() != null)
+            if (Waiting())
             {
                 Thread.Sleep(5);
             }
@@ -123,12 +125,17 @@ public class Host : IDisposable
         }
     }
 
+    static bool Waiting()
+    {
+        return UnityEngine.Object.FindObjectOfType<Request>() != null;
+    }
+
     public bool IsBusy()
     {
         return (Board.Instance != null && Board.Instance.IsBusy)
             || (GameController.Instance != null && GameController.Instance.IsPlayerMoving)
             || (MainViewManager.Instance != null && MainViewManager.Instance.IsViewChanging)
-            || UnityEngine.Object.FindObjectOfType<Request>() != null
+            || Waiting()
             || Engine.AllObjects.Any(go => go.activeInHierarchy
                 && go.GetComponents<UITweener>().Any(tw => tw.enabled && tw.style == UITweener.Style.Once));
     }

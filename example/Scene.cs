@@ -61,10 +61,11 @@ public class Scene
         analytics.AddComponent<AnaliticsManager>();
         analytics.AddComponent<GameAnalyticsManager>();
 
-        var gcGo = s.Root("GameController");
+        // The GameController object lives in the game view (it runs only while a game is shown);
+        // it is parented there below, before the menu so its Awake comes first.
+        var gcGo = new GameObject("GameController");
         var gc = s.gameController = gcGo.AddComponent<GameController>();
         var tc = s.tutorial = gcGo.AddComponent<TutorialController>();
-        gcGo.AddComponent<UserPrefs>();
         gc.wrongTileEffect = Audio("WrongTileEffect", gcGo);
         gc.playerMoveEffect = Audio("PlayerMoveEffect", gcGo);
         gc.saveMeUsed = Audio("SaveMeUsedEffect", gcGo);
@@ -121,8 +122,9 @@ public class Scene
 
         var viewsGo = Go("Views", ui);
         s.views = viewsGo.AddComponent<MainViewManager>();
-        var menuGo = View("MainMenu", viewsGo);
         var gameGo = View("Game", viewsGo);
+        gcGo.transform.parent = gameGo.transform;
+        var menuGo = View("MainMenu", viewsGo);
         var passedGo = View("TutorialPassed", viewsGo);
         s.views.mainMenuView = menuGo;
         s.views.gameView = gameGo;
@@ -134,6 +136,10 @@ public class Scene
 
         s.tutorialView = passedGo.AddComponent<TutorialView>();
         s.tutorialView.tutorialEvent = Trigger("TutorialEvent", passedGo, "");
+
+        // Keeps the protected data while the game view is hidden; activated after the UI, so the
+        // GameController it loads into has had its Awake.
+        s.Root("UserPrefs").AddComponent<UserPrefs>();
 
         foreach (var root in s.roots)
         {

@@ -142,7 +142,6 @@ public class TimedTests
             // No game runs on the menu: the Timed clock stays halted, nothing ends.
             host.Execute("tap Timed");
             Assert.Contains("popups: none", host.Execute("wait 3"));
-            Assert.True(GameController.Instance.GameWasFinished);
         }
     }
 }

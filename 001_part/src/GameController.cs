@@ -59,7 +59,7 @@ public class GameController : MonoBehaviour
 
     private Tile currTile;
     private Tile lastTile;
-    private bool gameWasFinished = true;
+    private bool gameWasFinished;
     private GameMode _gameMode;
 
     private GameMode gameMode
@@ -1055,8 +1055,8 @@ public class GameController : MonoBehaviour
 
     private void StoreCurrentGame()
     {
-        //disable store for tutorial, and away from the game view (the menus hold no game to store)
-        if (gameMode == GameMode.Tutorial || MainViewManager.Instance.GetCurrentView() != MainViewManager.Instance.gameView) return;
+        //disable store for tutorial
+        if (gameMode == GameMode.Tutorial) return;
 
         // A blocked or timed-out board is never saved and any old save is removed, so resuming
         // cannot land in a finished game.

@@ -450,15 +450,13 @@ public class TutorialController : MonoBehaviour
     }
 
     /// <summary>
-    /// Stops every step and wait coroutine and ends the repeat, hiding the great label and the
-    /// tap-and-hold hint; a pending WaitForClick handler stays on UICamera.onClick.
+    /// Stops every step and wait coroutine and ends the repeat; a pending WaitForClick handler
+    /// stays on UICamera.onClick.
     /// </summary>
     public void ClearGame()
     {
         StopAllCoroutines();
         gameController.StopTimer();
         gameController.TutorialRepeat = false;
-        greatLabel.gameObject.SetActive(false);
-        tapHoldAlpha.gameObject.SetActive(false);
     }
 }

@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Keeps the player's data in PlayerPrefs: the protected values of the GameController on the same
-/// object (loaded in Awake, written whenever protectedDataChanged is set) and one stored game per mode.
+/// Keeps the player's data in PlayerPrefs: the protected values of the GameController (loaded in
+/// Awake, written whenever protectedDataChanged is set) and one stored game per mode.
 /// </summary>
 public class UserPrefs : MonoBehaviour
 {
@@ -21,7 +21,7 @@ public class UserPrefs : MonoBehaviour
 
     private void Awake()
     {
-        gameController = GetComponent<GameController>();
+        gameController = GameController.Instance;
 
         gameController.TutorialPassed = PlayerPrefs.GetInt(KEY_TUTORIAL_PASSED, 0) == 1;
         gameController.AdsRemoved = PlayerPrefs.GetInt(KEY_ADS_REMOVED, 0) == 1;
