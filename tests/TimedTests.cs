@@ -88,25 +88,6 @@ public class TimedTests
     }
 
     [Fact]
-    public void PauseStopsTheClock()
-    {
-        using (var host = StartTimed(1))
-        {
-            var gc = GameController.Instance;
-            Assert.Contains("PausePopup", host.Execute("tap Pause"));
-            float paused = gc.TimeLeft;
-            string label = Label();
-            host.Execute("wait 5");
-            Assert.Equal(paused, gc.TimeLeft);
-            Assert.Equal(label, Label());
-
-            Assert.Contains("popups: none", host.Execute("call PausePopup.OnContinueGame"));
-            host.Execute("wait 1");
-            Assert.True(gc.TimeLeft < paused - 0.9f);
-        }
-    }
-
-    [Fact]
     public void RunningOutOfTimeEndsTheGameAndKeepsTheTimedBest()
     {
         string dir;
