@@ -107,18 +107,22 @@ public class Host : IDisposable
     /// <summary>
     /// Frames until the board, the player, the views and the one-shot tweens have been idle for a
     /// few frames (coroutines waiting on them resume a frame later) and no request waits for the
-    /// server; at most SettleSeconds of game time, or longer while a request waits (real time,
-    /// up to Request.Timeout).
+    /// server; at most SettleSeconds of game time, not counting the frames that wait on a request
+    /// (real time, bounded by the requests' own timeout).
     /// </summary>
     public void Settle()
     {
         int quiet = 0;
         var real = System.Diagnostics.Stopwatch.StartNew();
-        for (float t = 0f; quiet < 3 && (t < SettleSeconds || Waiting() && real.Elapsed.TotalSeconds < Request.Timeout); t += Engine.FrameTime)
+        for (float t = 0f; quiet < 3 && t < SettleSeconds && real.Elapsed.TotalSeconds < 2 * Request.Timeout; )
         {
             if (Waiting())
             {
                 Thread.Sleep(5);
+            }
+            else
+            {
+                t += Engine.FrameTime;
             }
             Engine.Frame();
             quiet = IsBusy() ? 0 : quiet + 1;
