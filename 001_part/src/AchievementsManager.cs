@@ -2,31 +2,13 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Keeps running totals of the achievement parameters and reports the progress of the achievements
-/// that count them; created on first use.
+/// Keeps running totals of the achievement parameters and reports the progress of the achievement
+/// that counts them; created on first use.
 /// </summary>
 public class AchievementsManager : MonoBehaviour
 {
-    private class Achievement
-    {
-        public readonly string id;
-        public readonly AchievementParameters parameter;
-        public readonly int target;
-
-        public Achievement(string id, AchievementParameters parameter, int target)
-        {
-            this.id = id;
-            this.parameter = parameter;
-            this.target = target;
-        }
-    }
-
-    private static readonly Achievement[] achievements =
-    {
-        new Achievement("achievement_burn_10_lines", AchievementParameters.LinesBurned, 10),
-        new Achievement("achievement_burn_100_lines", AchievementParameters.LinesBurned, 100),
-        new Achievement("achievement_burn_1000_lines", AchievementParameters.LinesBurned, 1000),
-    };
+    private const string ACHIEVEMENT_LINES_BURNED = "achievement_burn_10_lines";
+    private const int LINES_BURNED_TARGET = 10;
 
     private static AchievementsManager _instance;
 
@@ -47,7 +29,7 @@ public class AchievementsManager : MonoBehaviour
 
     /// <summary>
     /// Adds amount to the parameter's saved total and, when signed in, reports the progress (percent)
-    /// of each achievement of that parameter.
+    /// of its achievement.
     /// </summary>
     public void IncrementParameterValue(AchievementParameters parameter, int amount)
     {
@@ -61,20 +43,13 @@ public class AchievementsManager : MonoBehaviour
             return;
         }
 
-        foreach (Achievement achievement in achievements)
+        // LinesBurned is the only parameter, and its achievement the only one.
+        Social.ReportProgress(ACHIEVEMENT_LINES_BURNED, Math.Min(100.0, total * 100.0 / LINES_BURNED_TARGET), success =>
         {
-            // An achievement already complete before this increment is not reported again.
-            if (achievement.parameter == parameter && total - amount < achievement.target)
+            if (!success)
             {
-                string id = achievement.id;
-                Social.ReportProgress(id, Math.Min(100.0, total * 100.0 / achievement.target), success =>
-                {
-                    if (!success)
-                    {
-                        DebugHelper.LogWarning("ReportProgress failed: " + id);
-                    }
-                });
+                DebugHelper.LogWarning("ReportProgress failed: " + ACHIEVEMENT_LINES_BURNED);
             }
-        }
+        });
     }
 }

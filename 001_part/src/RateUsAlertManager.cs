@@ -33,7 +33,7 @@ public class RateUsAlertManager : MonoBehaviour
     /// </summary>
     public bool CheckRateUs(bool newRecord, GameController.GameMode mode)
     {
-        if (mode == GameController.GameMode.Tutorial || PlayerPrefs.GetInt(KEY_RATED, 0) == 1)
+        if (PlayerPrefs.GetInt(KEY_RATED, 0) == 1)
         {
             return false;
         }
