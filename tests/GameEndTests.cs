@@ -149,7 +149,7 @@ public class GameEndTests
     }
 
     [Fact]
-    public void TimedSaveMeAddsTheBonusAndRestartsTheClock()
+    public void TimedSaveMeOutOfTimeWithMovesLeftRestartsTheClock()
     {
         using (var host = Start("Timed"))
         {
@@ -160,12 +160,20 @@ public class GameEndTests
             }
             Assert.Contains("SaveMePopup:", host.Execute("wait 40"));
             Assert.Equal(0f, Game.TimeLeft);
+            // Nothing on any way of the player to burn.
+            foreach (Tile tile in Board.Instance.GetComponentsInChildren<Tile>(true).Where(t => t.State == TileState.OCCUPIED))
+            {
+                tile.State = TileState.FREE;
+            }
 
             host.Execute("call SaveMePopup.OnWatchAd");
             float left = Game.TimeLeft;
             Assert.InRange(left, 5f, GameSettings.Instance.saveMeTimedBonus + 0.5f);
             host.Execute("wait 1");
             Assert.True(Game.TimeLeft < left);
+            Tile free = Board.Instance.GetAvailableTiles().First();
+            host.Execute("tap " + free.X + " " + free.Y);
+            Assert.Equal(4, Game.MovesMade);
         }
     }
 

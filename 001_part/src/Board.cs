@@ -504,6 +504,12 @@ public class Board : MonoBehaviour
         {
             t.StartSavemeBurn();
         }
+
+        // With nothing on the ways to burn, play goes on as after a burn.
+        if (forRemove.Count == 0)
+        {
+            GameController.Instance.OnClearedTheWay();
+        }
     }
 
     void OnTileRemoved(Tile tile)
