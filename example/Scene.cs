@@ -62,8 +62,10 @@ public class Scene
         analytics.AddComponent<GameAnalyticsManager>();
 
         // The GameController object lives in the game view (it runs only while a game is shown);
-        // it is parented there below, before the menu so its Awake comes first.
+        // it is parented there below, before the menu so its Awake comes first. It stays inactive
+        // until its fields are wired, as a scene's objects wake with theirs set.
         var gcGo = new GameObject("GameController");
+        gcGo.SetActive(false);
         var gc = s.gameController = gcGo.AddComponent<GameController>();
         var tc = s.tutorial = gcGo.AddComponent<TutorialController>();
         gc.wrongTileEffect = Audio("WrongTileEffect", gcGo);
@@ -133,6 +135,7 @@ public class Scene
 
         s.BuildMainMenu(menuGo);
         s.BuildGameView(gameGo);
+        gcGo.SetActive(true);
 
         s.tutorialView = passedGo.AddComponent<TutorialView>();
         s.tutorialView.tutorialEvent = Trigger("TutorialEvent", passedGo, "");
