@@ -29,6 +29,11 @@ public class Host : IDisposable
 
     int linesSeen;
 
+    /// <summary>
+    /// Between `app pause` and `app resume` no frame runs, as on a device in the background.
+    /// </summary>
+    bool paused;
+
     public bool QuitRequested
     {
         get { return Engine.QuitRequested; }
@@ -177,7 +182,7 @@ public class Host : IDisposable
         {
             return "";
         }
-        if (p[0] != "show")
+        if (p[0] != "show" && !paused)
         {
             Settle();
         }
@@ -194,7 +199,8 @@ public class Host : IDisposable
                 return null;
             case "app pause":
             case "app resume":
-                Engine.ApplicationPause(all == "app pause");
+                paused = all == "app pause";
+                Engine.ApplicationPause(paused);
                 return null;
             case "net on":
             case "net off":
@@ -251,7 +257,10 @@ public class Host : IDisposable
                 {
                     return "bad argument: " + all;
                 }
-                Engine.Run(s);
+                if (!paused)
+                {
+                    Engine.Run(s);
+                }
                 return null;
             case "back":
             case "app":

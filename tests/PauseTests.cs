@@ -58,6 +58,13 @@ public class PauseTests
             host.Execute("wait 2");
             Assert.True(GameController.Instance.TimeLeft < time - 1.5f);
 
+            // In the background no frame runs, so the clock stands still.
+            host.Execute("app pause");
+            time = GameController.Instance.TimeLeft;
+            host.Execute("wait 10");
+            Assert.Equal(time, GameController.Instance.TimeLeft);
+            host.Execute("app resume");
+
             host.Execute("tap Pause");
             string restarted = host.Execute("call PausePopup.OnRestartGame");
             Assert.Contains("score: 0  best: 1  moves: 0", restarted);
@@ -98,10 +105,14 @@ public class PauseTests
             // The menus hold no game: the tutorial's board is not stored as an Endless game.
             host.Execute("call TutorialView.OnGameView");
             host.Execute("app pause");
-            Assert.False(UserPrefs.HasStoredGame(GameController.GameMode.Endless));
-
             host.Execute("app resume");
-            host.Execute("tap Play");
+            host.Execute("quit");
+            Assert.False(UserPrefs.HasStoredGame(GameController.GameMode.Endless));
+        }
+
+        using (var host = new Host(1, dir))
+        {
+            Assert.Contains("score: 0  best: 0  moves: 0", host.Execute("tap Play"));
             played = host.Execute(Move());
             Assert.Equal("", host.Execute("quit"));
             Assert.True(host.QuitRequested);

@@ -129,7 +129,7 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour mb in behaviours.ToArray())
             {
-                if (mb.awoken && !mb.destroyed)
+                if (mb.active && !mb.destroyed)
                 {
                     Messages.Call(mb, "OnApplicationQuit");
                 }
