@@ -69,10 +69,13 @@ public class ServicesTests
             host.Execute("tap Play");
             Assert.Contains("design PlayGame:Start:Endless:Endless:movesMade = 0", NewEvents(from));
 
+            host.Execute("wait 5");
             host.Execute("call GameController.GameOver");
             from = GameAnalytics.Events.Count;
             host.Execute("call GameEndPopup.OnShareGame");
             Assert.Contains("design Share:Endless:Endless:bestScoreEndless = 0", NewEvents(from));
+            string duration = NewEvents(from).First(e => e.Contains("Share:Endless:Endless:gameDuration"));
+            Assert.InRange(int.Parse(duration.Substring(duration.LastIndexOf(' ') + 1)), 5, 7);
             host.Execute("call GameEndPopup.OnOpenShopPopup");
             host.Execute("call ShopPopup.OnPurchaseNoAds");
             Assert.Contains("design Shop:Purchase:Start:Endless:score = 0", NewEvents(from));

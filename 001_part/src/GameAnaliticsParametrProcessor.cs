@@ -23,13 +23,13 @@ public static class GameAnaliticsParametrProcessor
 
     public static void StartGameDuration()
     {
-        gameStartTime = Time.realtimeSinceStartup;
+        gameStartTime = Time.time;
         gameDuration = 0;
     }
 
     public static void EndGameDuration()
     {
-        gameDuration = (int)(Time.realtimeSinceStartup - gameStartTime);
+        gameDuration = (int)(Time.time - gameStartTime);
     }
 
     /// <summary>
