@@ -347,6 +347,19 @@ public class Host : IDisposable
             sb.AppendFormat("mode: {0}  score: {1}  best: {2}  moves: {3}  lines: {4}  time: {5:D2}:{6:D2}\n",
                 gc.GetGameMode(), gc.Score, gc.BestScore, gc.MovesMade, gc.LinesBurned, ts.Minutes, ts.Seconds);
         }
+        if (view != null && view != vm.gameView)
+        {
+            var labels = view.GetComponentsInChildren<UILabel>(false).Where(l => Shown(l) != null).Select(l => l.name + " \"" + l.text + "\"").ToList();
+            var toggles = view.GetComponentsInChildren<UIToggle>(false).Select(t => t.name + (t.value ? " on" : " off")).ToList();
+            if (labels.Count > 0)
+            {
+                sb.Append("labels: ").Append(string.Join(", ", labels)).Append('\n');
+            }
+            if (toggles.Count > 0)
+            {
+                sb.Append("toggles: ").Append(string.Join(", ", toggles)).Append('\n');
+            }
+        }
         var tl = TimeLeftLabel.Instance;
         if (tl != null && tl.border.gameObject.activeInHierarchy && tl.label.gameObject.activeInHierarchy)
         {

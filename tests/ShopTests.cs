@@ -202,8 +202,7 @@ public class ShopTests : IDisposable
             UILabel label = host.Scene.mainMenu.GetComponentInChildren<LangSwitcher>().langLabel;
             Assert.Equal("EN", label.text);
 
-            host.Execute("call LangSwitcher.OnLanguageChange");
-            Assert.Equal("DE", label.text);
+            Assert.Contains("LangLabel \"DE\"", host.Execute("call LangSwitcher.OnLanguageChange"));
             host.Execute("net off");
             Assert.Contains("Keine Internetverbindung", host.Execute("call MainMenuView.OnPurchaseNoAds"));
             host.Execute("net on");
