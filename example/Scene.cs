@@ -199,8 +199,8 @@ public class Scene
         var pause = Button("Pause", header, gv.Pause);
         pause.AddComponent<UIPauseButtonScale>().isPauseButton = true;
         gv.bestScoreEffect = Audio("BestScoreEffect", gameGo);
-        gv.animCurve = new AnimationCurve();
-        gv.crownCurve = new AnimationCurve();
+        gv.animCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        gv.crownCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 
         gv.timeBonus = Sprite("TimeBonus", gameGo).gameObject;
         gv.timeBonusLbl = Label("TimeBonusLabel", gv.timeBonus);
