@@ -435,7 +435,7 @@ public class Host : IDisposable
 
     /// <summary>
     /// A MOVABLE tile counts as marked only while its movable sprite shows (a move hides the marks
-    /// and leaves the states).
+    /// and leaves the states); a FREE tile shows it while the long-press hint lights it.
     /// </summary>
     static char Cell(Tile tile)
     {
@@ -448,7 +448,7 @@ public class Host : IDisposable
             case TileState.PLAYER: return 'P';
             case TileState.OCCUPIED: return '#';
             case TileState.MOVABLE: return tile.movableCellSprite.alpha >= 0.5f ? '*' : '.';
-            case TileState.FREE: return '.';
+            case TileState.FREE: return tile.movableCellSprite.alpha >= 0.5f ? '+' : '.';
             case TileState.UNAVAILABLE: return 'x';
             default: return ' ';
         }

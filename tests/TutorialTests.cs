@@ -60,9 +60,9 @@ public class TutorialTests
             Assert.Equal(Board.Instance.GetTile(4, 4).transform.position, tc.tapHoldAlpha.transform.position);
             Assert.True(tc.tapHoldAlpha.gameObject.activeInHierarchy);
 
-            // A long press shows the arrows to the cells reachable from the pressed one.
+            // A long press lights the cells reachable from the pressed one, with arrows to them.
             host.Execute("press 4 4");
-            host.Execute("wait 1");
+            Assert.Contains(Board6("# # + # # #", "# . . # . #", ". # P # . #", "# # # + # #", ". # . # . .", ". # . # # #"), host.Execute("wait 1"));
             Assert.Equal(new[] { "A(-1;-2)", "A(-2;1)" }, Board.Instance.GetTile(4, 4).arrowList.Where(a => a.alpha == 1f).Select(a => a.name));
             screen = host.Execute("release 4 4");
             Assert.Contains(Texts(6), screen);
