@@ -19,22 +19,12 @@ public static class Messenger
         Add(eventType, handler);
     }
 
-    public static void AddListener<T, U>(string eventType, Callback<T, U> handler)
-    {
-        Add(eventType, handler);
-    }
-
     public static void RemoveListener(string eventType, Callback handler)
     {
         Remove(eventType, handler);
     }
 
     public static void RemoveListener<T>(string eventType, Callback<T> handler)
-    {
-        Remove(eventType, handler);
-    }
-
-    public static void RemoveListener<T, U>(string eventType, Callback<T, U> handler)
     {
         Remove(eventType, handler);
     }

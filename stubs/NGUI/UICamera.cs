@@ -1,5 +1,5 @@
 // Stand-in for NGUI's UICamera (NGUI is not shipped): the global touch events. There is no screen;
-// the host presses and releases on objects through Press, Release and Tap.
+// the host presses and releases on objects through Press and Release.
 using UnityEngine;
 
 public static class UICamera
@@ -55,11 +55,5 @@ public static class UICamera
             }
             go.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
         }
-    }
-
-    public static void Tap(GameObject go)
-    {
-        Press(go);
-        Release(go);
     }
 }

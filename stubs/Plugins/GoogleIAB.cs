@@ -10,7 +10,6 @@ public class GooglePurchase
 {
     public string orderId;
     public string productId;
-    public string purchaseToken;
     public string originalJson;
     public string signature;
 }
@@ -18,7 +17,6 @@ public class GooglePurchase
 public class GoogleSkuInfo
 {
     public string productId;
-    public string price;
     public string priceCurrencyCode;
     public long priceAmountMicros;
 }
@@ -126,8 +124,7 @@ public static class GoogleIAB
                 {
                     productId = sku,
                     priceCurrencyCode = price.Key,
-                    priceAmountMicros = price.Value,
-                    price = (price.Value / 1000000.0).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + " " + price.Key
+                    priceAmountMicros = price.Value
                 });
             }
             if (owned.ContainsKey(sku))
@@ -161,14 +158,12 @@ public static class GoogleIAB
                 { "orderId", "GPA.0000-0000-" + orders.ToString("0000") },
                 { "productId", sku },
                 { "purchaseTime", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() },
-                { "purchaseState", 0 },
-                { "purchaseToken", "token-" + sku + "-" + orders }
+                { "purchaseState", 0 }
             };
             GooglePurchase purchase = new GooglePurchase
             {
                 orderId = (string)order["orderId"],
                 productId = sku,
-                purchaseToken = (string)order["purchaseToken"],
                 originalJson = MiniJSON.jsonEncode(order),
                 signature = "unsigned"
             };

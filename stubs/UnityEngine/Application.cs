@@ -161,10 +161,8 @@ namespace UnityEngine
 
         public static float deltaTime
         {
-            get { return Engine.FrameTime * timeScale; }
+            get { return Engine.FrameTime; }
         }
-
-        public static float timeScale { get; set; } = 1f;
 
         public static int frameCount { get; private set; }
 
@@ -183,7 +181,6 @@ namespace UnityEngine
         {
             frameCount = 0;
             now = 0;
-            timeScale = 1f;
         }
     }
 

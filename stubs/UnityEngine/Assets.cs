@@ -22,12 +22,8 @@ namespace UnityEngine
 
     public sealed class Animator : Behaviour
     {
-        // Host/test view: the state last played.
-        public string PlayedState { get; private set; }
-
         public void Play(string stateName)
         {
-            PlayedState = stateName;
         }
     }
 

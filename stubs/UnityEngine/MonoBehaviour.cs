@@ -28,11 +28,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public bool isActiveAndEnabled
-        {
-            get { return enabledFlag && gameObject.activeInHierarchy; }
-        }
     }
 
     public class MonoBehaviour : Behaviour

@@ -81,11 +81,6 @@ namespace UnityEngine
             Engine.MarkDestroy(obj);
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            Engine.DestroyNow(obj);
-        }
-
         public static void DontDestroyOnLoad(Object target)
         {
         }
