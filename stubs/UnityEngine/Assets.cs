@@ -52,7 +52,7 @@ namespace UnityEngine
 
         public AnimationCurve(params Keyframe[] keys)
         {
-            this.keys = keys ?? new Keyframe[0];
+            this.keys = keys;
         }
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
@@ -63,10 +63,6 @@ namespace UnityEngine
 
         public float Evaluate(float time)
         {
-            if (keys.Length == 0)
-            {
-                return 0f;
-            }
             if (time <= keys[0].time)
             {
                 return keys[0].value;
