@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Xunit;
 
 // Rules of the game's data classes that need no scene.
@@ -31,18 +32,24 @@ public class DataTests
     public void ShopResponseParsesProductsPricesAndTime()
     {
         string answer = "{\"code\":200,\"z\":1700000000,\"d\":[{\"s\":\"no_ads\",\"it\":[{\"s\":\"no_ads\",\"q\":1}]," +
-                        "\"pr\":[{\"ex\":1,\"it\":[{\"s\":\"no_ads\",\"q\":0.99}]}],\"tl\":\"No ads\",\"q\":1}]}";
+                        "\"pr\":[{\"ex\":1,\"it\":[{\"s\":\"no_ads\",\"q\":0.99}]}],\"tl\":\"No ads\",\"q\":1}," +
+                        "{\"s\":\"bare\"},{\"s\":\"free\",\"pr\":[{\"ex\":1}]}]}";
         var response = new ShopResponse(MiniJsonExtensions.hashtableFromJson(answer));
 
         Assert.Equal(Response.CODE_OK, response.code);
         Assert.Equal(1700000000, response.time);
-        Product product = Assert.Single(response.products);
+        Assert.Equal(3, response.products.Length);
+        Product product = response.products[0];
         Assert.Equal("no_ads", product.sku);
         Assert.Equal("No ads", product.title);
         Assert.True(product.prices[0].isExternal);
         Assert.Equal("no_ads", product.externalPrice.sku);
         Assert.Equal(0.99f, product.externalPrice.quantity, 3);
         Assert.Equal(1, product.items[0].quantity);
+
+        // A product without prices, or whose price has no items, has no external price.
+        Assert.All(response.products.Skip(1), p => Assert.Null(p.externalPrice));
+        Assert.Empty(response.products[2].GetItemsSKU());
     }
 
     [Fact]
@@ -52,7 +59,7 @@ public class DataTests
         settings.FromJson(MiniJsonExtensions.hashtableFromJson("{\"timeModeLimit\":45,\"fillPersentEndless\":50.2}"));
 
         Assert.Equal(45, settings.timeModeLimit);
-        Assert.Equal(50f, settings.fillPersentEndless);
+        Assert.Equal(50.2f, settings.fillPersentEndless);
         Assert.Equal(3f, settings.timeModeLineBurnBonus);
         Assert.Equal(30f, settings.fillStartPersentEndless);
     }
@@ -89,6 +96,7 @@ public class DataTests
     {
         var log = new List<string>();
         var fsa = new FiniteStateAutomaton(this);
+        Assert.False(fsa.isFinished);
         var a = new RecordingState("a", log);
         var b = new RecordingState("b", log);
         bool finished = false;

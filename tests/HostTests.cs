@@ -25,6 +25,12 @@ public class HostTests
             Assert.Equal(screen, host.Execute("tap 0 4"));
             Assert.StartsWith("unknown command", host.Execute("jump 1 2"));
             Assert.Equal(screen, host.Execute("show"));
+
+            // Hidden in the middle of a fade and shown again, the views start over from the menu.
+            MainViewManager.Instance.OnMainMenu();
+            host.Scene.views.gameObject.SetActive(false);
+            host.Scene.views.gameObject.SetActive(true);
+            Assert.Contains("view: MainMenu", host.Execute("wait 1"));
         }
     }
 }

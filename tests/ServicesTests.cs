@@ -96,8 +96,10 @@ public class ServicesTests
             Assert.Equal(new[] { "design Ev:Timed:won = 1", "design Ev:Timed:n = 2.5", "design Ev:Timed:lost = 0",
                 "design Plain:a = 3", "design Named" }, NewEvents(from));
 
-            // Two text values: the last is the label, the first is no number.
-            Assert.Throws<FormatException>(() => ga.LogEvent("Two", new Dictionary<string, string> { { "a", "x" }, { "b", "y" } }));
+            // Two text values: the last is the label, the first is no number and is not sent.
+            from = GameAnalytics.Events.Count;
+            ga.LogEvent("Two", new Dictionary<string, string> { { "a", "x" }, { "b", "y" }, { "c", "4" } });
+            Assert.Equal(new[] { "design Two:y:c = 4" }, NewEvents(from));
 
             // A trigger without a name sends nothing.
             from = GameAnalytics.Events.Count;
@@ -197,7 +199,7 @@ public class ServicesTests
             string screen = host.Execute("call DeveloperController.OnShowLog");
             Assert.Contains("log:\n", screen);
             Assert.Contains("  Log: InitFacebookController\n", screen);
-            Assert.Contains("  Log: checkpoint one\n", screen);
+            Assert.Single(screen.Split('\n'), l => l == "  Log: checkpoint one");
 
             Assert.DoesNotContain("log:", host.Execute("call DeveloperController.OnShowLog"));
             Assert.Contains("log:", host.Execute("call DeveloperController.OnShowLog"));
@@ -224,6 +226,19 @@ public class ServicesTests
             }
             Assert.Contains("popups: none", host.Execute("call ConfirmPopup.SM_OnYes"));
             Assert.Null(PopupStack.CurrentPopup);
+
+            // A countdown with only a cancel handler runs it and closes the popup at zero.
+            bool cancelled = false;
+            PopupStack.Instance.ShowMessage("Wait");
+            var popup = PopupStack.CurrentPopup.GetComponent<ConfirmPopup>();
+            popup.onCancel = () => cancelled = true;
+            popup.Lifetime = 0.05f;
+            for (int i = 0; i < 1000 && !cancelled; i++)
+            {
+                host.Execute("wait 0.1");
+            }
+            Assert.True(cancelled);
+            Assert.Contains("popups: none", host.Render());
         }
     }
 
@@ -239,9 +254,12 @@ public class ServicesTests
             Assert.Equal(themes[0].color1, frame.color);
 
             host.Execute("tap 4 2");
+            int postFillOffset = -1;
+            background.onPostFill = (w, offset, v, u, c) => postFillOffset = offset;
             Assert.Contains("theme: 1", host.Execute("tap 2 3"));
             Assert.Equal(themes[1].color1, frame.color);
             Assert.Same(themes[1].gradient1, background.gradient);
+            Assert.Equal(0, postFillOffset);
 
             // One edge of two vertices a key, the inner key closing one quad and opening the next.
             var verts = background.geometry.verts;

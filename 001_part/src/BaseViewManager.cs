@@ -39,6 +39,8 @@ public class BaseViewManager : MonoBehaviour {
 
 	protected virtual void OnDisable() {
 		DisableViews();
+		// A fade cut short never finishes, so the next ShowView must not wait for it.
+		IsViewChanging = false;
 
 		previousView = null;
 		currentView  = null;

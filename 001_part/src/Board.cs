@@ -118,8 +118,7 @@ public class Board : MonoBehaviour
         float posX = tileOffset * (width - 1) / 2f;
 
         float spawPosX = -posX;
-        // Y starts from the X offset, which only centres the grid when width equals height.
-        float spawPosY = -posX;
+        float spawPosY = -tileOffset * (height - 1) / 2f;
 
         for (int x = 0; x < width; x++)
         {

@@ -125,6 +125,7 @@ public class ConfirmPopup : Popup {
                 }
                 else
                 {
+                    lblTitle.enabled = true;
                     if (_localizeTexts)
                         lblTitle.text = Localization.Get(value);
                     else
@@ -150,6 +151,7 @@ public class ConfirmPopup : Popup {
                 }
                 else
                 {
+                    lblText.enabled = true;
                     if (_localizeTexts)
                         lblText.text = Localization.Get(value);
                     else
@@ -229,12 +231,11 @@ public class ConfirmPopup : Popup {
 
         if(lifetime <= 0)
         {
-            // Neither callback closes this popup itself when onCancel is used, and with neither
-            // set Update keeps reaching this point each frame.
+            // Either way the popup closes; with neither callback set it stays open at zero.
             if (onTimeOut != null)
                 OnTimeOut();
             else if (onCancel != null)
-                onCancel();
+                SM_OnCancel();
             
             return;
         }

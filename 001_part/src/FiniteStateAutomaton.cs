@@ -12,8 +12,8 @@ public class FiniteStateAutomaton
     private BaseState _prevState;
     public FiniteStateAutomaton(object setOwner)
     {
-        // Set in the constructor, so isFinished is already true before any state is set.
-        IsWasRun = true;
+        // Nothing has run yet, so isFinished stays false until a state was set and has ended.
+        IsWasRun = false;
 
         _curState = null;
         _prevState = null;
@@ -32,8 +32,7 @@ public class FiniteStateAutomaton
 
         if (state != null)
         {
-            // The '{0}' placeholder is never filled in, so the message prints as written.
-            Debug.LogError("State '{0}' internal error");
+            Debug.LogError(string.Format("State '{0}' internal error", state));
         }
 
         return true;

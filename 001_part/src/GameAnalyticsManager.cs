@@ -87,10 +87,12 @@ public class GameAnalyticsManager : AnalyticsInterface
                         keyvalue = b ? "1" : "0";
                     }
 
-                    // Convert.ToSingle throws if a value is not numeric. This can only happen when
-                    // more than one non-numeric value is present, because only the last one is
-                    // kept as the label.
-                    GameAnalytics.NewDesignEvent(eventName + ":" + (!string.IsNullOrEmpty(levelNumber) ? levelNumber + ":" : string.Empty) + (!string.IsNullOrEmpty(val) ? val + ":" : string.Empty) + pair.Key, System.Convert.ToSingle(keyvalue));
+                    // Only the last text value is the label; an earlier one is no number and is
+                    // not sent.
+                    if (float.TryParse(keyvalue, out f))
+                    {
+                        GameAnalytics.NewDesignEvent(eventName + ":" + (!string.IsNullOrEmpty(levelNumber) ? levelNumber + ":" : string.Empty) + (!string.IsNullOrEmpty(val) ? val + ":" : string.Empty) + pair.Key, f);
+                    }
                 }
             }
         }

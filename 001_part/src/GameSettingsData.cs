@@ -86,26 +86,24 @@ public class GameSettingsData : JsonInterface
             pressTileHintTime = json.GetFloat("pressTileHintTime");
         }
 
-        // These float fields are read through GetInt32, so a fractional value in the JSON loses
-        // its fraction on load, while ToJsonObject still writes floats.
         if (json.Contains("fillPersentTimed"))
         {
-            fillPersentTimed = json.GetInt32("fillPersentTimed");
+            fillPersentTimed = json.GetFloat("fillPersentTimed");
         }
 
         if (json.Contains("fillPersentEndless"))
         {
-            fillPersentEndless = json.GetInt32("fillPersentEndless");
+            fillPersentEndless = json.GetFloat("fillPersentEndless");
         }
 
         if (json.Contains("fillStartPersentTimed"))
         {
-            fillStartPersentTimed = json.GetInt32("fillStartPersentTimed");
+            fillStartPersentTimed = json.GetFloat("fillStartPersentTimed");
         }
 
         if (json.Contains("fillStartPersentEndless"))
         {
-            fillStartPersentEndless = json.GetInt32("fillStartPersentEndless");
+            fillStartPersentEndless = json.GetFloat("fillStartPersentEndless");
         }
 
         if (json.Contains("playerMoveTreeDepth"))
@@ -128,11 +126,9 @@ public class GameSettingsData : JsonInterface
             timeModeLimit = json.GetInt32("timeModeLimit");
         }
 
-        // timeModeLineBurnBonus is a float but is loaded as an integer, so 3.5 loads as a whole
-        // number.
         if (json.Contains("timeModeLineBurnBonus"))
         {
-            timeModeLineBurnBonus = json.GetInt32("timeModeLineBurnBonus");
+            timeModeLineBurnBonus = json.GetFloat("timeModeLineBurnBonus");
         }
 
         if (json.Contains("timestampGreen"))

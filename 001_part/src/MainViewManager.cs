@@ -30,6 +30,10 @@ public class MainViewManager : BaseViewManager {
 		}
 	}
 
+	private void OnDestroy() {
+		TutorialController.onPassed -= OnTutorialPassed;
+	}
+
 	protected override void DisableViews() {
 		base.DisableViews();
 

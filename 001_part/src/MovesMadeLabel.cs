@@ -10,10 +10,14 @@ public class MovesMadeLabel : UpdateOnEnableBeahaviour {
     protected override void Start ()
     {
         base.Start();
-        // Subscribed in Start and never removed, so the handler stays on the controller after this
-        // object is destroyed.
+        // Subscribed in Start and removed when this object is destroyed.
         GameController.Instance.onMovesMadeChanged += OnMovesMadeChanged;
 	}
+
+    void OnDestroy()
+    {
+        GameController.Instance.onMovesMadeChanged -= OnMovesMadeChanged;
+    }
 
     void OnMovesMadeChanged()
     {

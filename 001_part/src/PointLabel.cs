@@ -13,6 +13,11 @@ public class PointLabel : UpdateOnEnableBeahaviour
         GameController.Instance.onScoreChanged += OnScoreChanged;
     }
 
+    private void OnDestroy()
+    {
+        GameController.Instance.onScoreChanged -= OnScoreChanged;
+    }
+
     private void OnScoreChanged()
     {
         ProcessUpdate();

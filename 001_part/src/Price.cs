@@ -10,7 +10,7 @@ using System.Collections.Generic;
 public class Price : JsonInterface
 {
     public bool isExternal;
-    public List<PriceItem> items;
+    public List<PriceItem> items = new List<PriceItem>();
 
     public Price() : base()
     {

@@ -53,7 +53,7 @@ public class Product : JsonInterface
     public string description = string.Empty;
     public string image = string.Empty;
 
-    public List<Price> prices;
+    public List<Price> prices = new List<Price>();
     public int bundleUID;
     public List<string> categories;
     public string price_currency;
@@ -109,7 +109,7 @@ public class Product : JsonInterface
         {
             qty = (int) json["q"];
         }
-        // Expects prices to be set, with at least a first price holding "it"; externalPrice is
+        // Without prices, or a first price without items, there is no externalPrice; else it is
         // that price's first item whether or not it is external. E.g. pr
         // [{ex:1,it:[{s:"a",q:0.99}]}] gives sku "a", quantity 0.99.
         if (prices.Count > 0 && prices[0].items.Count > 0)

@@ -125,8 +125,8 @@ public class Request : MonoBehaviour
         {
             name = xlate[name];
         }
-        // Sent with one decimal place, e.g. 2.46 is sent as "2.5".
-        form.AddField(name, value.ToString("0.0"));
+        // Sent with one decimal place and a point, e.g. 2.46 is sent as "2.5".
+        form.AddField(name, value.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture));
     }
 
     /// <summary>

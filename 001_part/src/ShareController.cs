@@ -47,6 +47,7 @@ public class ShareController : MonoBehaviour
 		screenTexture.Apply();
 
 		byte[] dataToSave = screenTexture.EncodeToPNG();
+		Destroy(screenTexture);
 		// BestScore.png is overwritten on every share.
 		File.WriteAllBytes(destination , dataToSave);
 

@@ -45,6 +45,7 @@ public class UIGradientTexture : UIWidget {
 	override public void OnFill( BetterList<Vector3> verts, BetterList<Vector2> uvs, BetterList<Color32> cols ) {
 		base.OnFill( verts, uvs, cols );
 
+		int offset = verts.size;
 		Color32 color = this.color;
 		Vector4 dims  = drawingDimensions;
 
@@ -109,7 +110,7 @@ public class UIGradientTexture : UIWidget {
 		}
 
 		if ( onPostFill != null ) {
-			onPostFill( this, verts.size, verts, uvs, cols );
+			onPostFill( this, offset, verts, uvs, cols );
 		}
 	}
 }

@@ -45,12 +45,9 @@ namespace UnityEngine
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
         public static event LogCallback logMessageReceived;
-        public static event LogCallback logMessageReceivedThreaded;
 
         private static string dataPath;
         private static bool quitting;
-        [ThreadStatic]
-        private static bool inLogHandler;
 
         public static int targetFrameRate { get; set; } = -1;
 
@@ -95,26 +92,15 @@ namespace UnityEngine
             internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         }
 
-        // Not raised again from inside a handler (a handler that logs would loop).
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
-            if (inLogHandler)
-            {
-                return;
-            }
-            inLogHandler = true;
             try
             {
                 logMessageReceived?.Invoke(condition, stackTrace, type);
-                logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
             }
             catch (Exception e)
             {
                 Console.Error.WriteLine("Exception in a log handler: " + e);
-            }
-            finally
-            {
-                inLogHandler = false;
             }
         }
     }
