@@ -67,19 +67,19 @@ public class Host : IDisposable
     }
 
     /// <summary>
-    /// Resources/ beside the executable, else 001_part/Resources in a folder above it.
+    /// Resources/ beside the executable or in the nearest folder above it.
     /// </summary>
     public static string FindResources()
     {
-        var dirs = new List<string> { Path.Combine(AppContext.BaseDirectory, "Resources") };
+        var dirs = new List<string>();
         for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
         {
-            dirs.Add(Path.Combine(dir.FullName, "001_part", "Resources"));
+            dirs.Add(Path.Combine(dir.FullName, "Resources"));
         }
         string found = dirs.FirstOrDefault(d => File.Exists(Path.Combine(d, "Localization.csv")));
         if (found == null)
         {
-            throw new FileNotFoundException("001_part/Resources not found near " + AppContext.BaseDirectory);
+            throw new FileNotFoundException("Resources not found near " + AppContext.BaseDirectory);
         }
         return found;
     }
