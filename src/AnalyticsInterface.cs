@@ -8,5 +8,5 @@ public abstract class AnalyticsInterface : MonoBehaviour
 {
     public abstract void LogEvent(string eventName, Dictionary<string, string> parameters);
 
-    public abstract void GA_BusinessEvent(string eventName, string currency, int amount, string cartType = "Shop");
+    public abstract void GA_BusinessEvent(string sku, string currency, int amount, string cartType = "Shop");
 }

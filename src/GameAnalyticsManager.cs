@@ -105,17 +105,17 @@ public class GameAnalyticsManager : AnalyticsInterface
     }
 
     /// <summary>
-    /// Nothing is sent when the event name or currency is null or empty, or when the amount is 0.
+    /// Nothing is sent when the sku or currency is null or empty, or when the amount is 0.
     /// </summary>
-    public override void GA_BusinessEvent(string eventName, string currency, int amount, string cartType = "Shop")
+    public override void GA_BusinessEvent(string sku, string currency, int amount, string cartType = "Shop")
     {
-        if (!string.IsNullOrEmpty(eventName))
+        if (!string.IsNullOrEmpty(sku))
         {
             if (!string.IsNullOrEmpty(currency))
             {
                 if (amount != 0)
                 {
-                    GameAnalytics.NewBusinessEvent(CheckCurrency(currency), amount, eventName, eventName, cartType);
+                    GameAnalytics.NewBusinessEvent(CheckCurrency(currency), amount, sku, sku, cartType);
                 }
             }
         }

@@ -11,7 +11,7 @@ public class GameSettings : GameSettingsData
     /// <summary>
     /// Server time of the last settings answer.
     /// </summary>
-    public static int Z;
+    public static int serverTime;
 
     private static GameSettings _instance;
 

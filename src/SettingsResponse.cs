@@ -20,9 +20,9 @@ public class SettingsResponse : Response
         }
         if (json.Contains("z"))
         {
-            // "z" goes straight into the static GameSettings.Z while parsing, not into this
+            // "z" goes straight into the static GameSettings.serverTime while parsing, not into this
             // response.
-            GameSettings.Z = MiniJsonExtensions.GetInt32(json, "z");
+            GameSettings.serverTime = MiniJsonExtensions.GetInt32(json, "z");
         }
     }
 

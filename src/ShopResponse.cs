@@ -29,7 +29,7 @@ public class ShopResponse : Response
             products = MiniJsonExtensions.toArray<Product>((ArrayList)json["d"]);
         }
 
-        // "z" becomes time here, while SettingsResponse writes "z" to GameSettings.Z.
+        // "z" becomes time here, while SettingsResponse writes "z" to GameSettings.serverTime.
         if (json.Contains("z"))
         {
             time = (int)json["z"];

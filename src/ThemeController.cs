@@ -51,14 +51,14 @@ public class ThemeController : MonoBehaviour
 
 	public void UpdateWidget(UIWidget widget, ThemeUpdateFlag flag)
 	{
-		if ((int)flag >= (int)ThemeUpdateFlag.gradient1)
+		if (flag >= ThemeUpdateFlag.gradient1)
 		{
 			if (widget is UIGradientTexture)
 			{
 				(widget as UIGradientTexture).gradient = currentTheme.GetGradient(flag);
 			}
 		}
-		else if ((int)flag > (int)ThemeUpdateFlag.none)
+		else if (flag > ThemeUpdateFlag.none)
 		{
 			TweenColor tween = TweenColor.Begin(widget.gameObject, colorTweenDuration, currentTheme.GetColor(flag));
 			tween.method = UITweener.Method.EaseOut;
@@ -68,8 +68,6 @@ public class ThemeController : MonoBehaviour
 	public void SetNextTheme()
 	{
 		int index = themes.FindIndex(obj => (currentTheme == obj));
-		int newIndex = (++index).Loop(themes.Count);
-
-		currentTheme = themes[newIndex];
+		currentTheme = themes[(++index).Loop(themes.Count)];
 	}
 }
