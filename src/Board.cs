@@ -187,14 +187,12 @@ public class Board : MonoBehaviour
 
     public List<Tile> GetAvailableTiles()
     {
-        List<Tile> availableTiles = tiles.FindAll(
+        return tiles.FindAll(
                         delegate(Tile tile)
                         {
                             return GameController.Instance.CanMoveTo(tile);
                         }
                        );
-        
-        return availableTiles;
     }
 
     public Tile GetTile(int x, int y)
@@ -308,19 +306,19 @@ public class Board : MonoBehaviour
         return occupiedCount == height;
     }
 
-    public float GetTileOffset2()
+    public float GetTileOffset()
     {
-        return tileSize * 1.0f;
+        return tileSize;
     }
 
-    public Vector3 GetTileOffset2X()
+    public Vector3 GetTileOffsetX()
     {
-        return new Vector3(GetTileOffset2(), 0, 0);
+        return new Vector3(GetTileOffset(), 0, 0);
     }
 
-    public Vector3 GetTileOffset2Y()
+    public Vector3 GetTileOffsetY()
     {
-        return new Vector3(0, GetTileOffset2(), 0);
+        return new Vector3(0, GetTileOffset(), 0);
     }
 
     public bool HasMovingTiles()
@@ -423,13 +421,13 @@ public class Board : MonoBehaviour
     {
         var allWays = new List<LinkedList<Tile>>();
         FindWays(tile, null, null, Mathf.Clamp(GameSettings.Instance.saveMeDepth + increaseDeep, 0, 5), ref allWays);
-        List<LinkedList<Tile>> last = FilterAllWays(allWays);
-        if (last == null || last.Count == 0)
+        List<LinkedList<Tile>> usableWays = FilterAllWays(allWays);
+        if (usableWays == null || usableWays.Count == 0)
         {
             return false;
         }
 
-        return last.Count > 1;
+        return usableWays.Count > 1;
     }
 
     /// <summary>
@@ -451,13 +449,13 @@ public class Board : MonoBehaviour
 
         var allWays = new List<LinkedList<Tile>>();
         FindWays(tile, null, null, deep, ref allWays);
-        List<LinkedList<Tile>> last = FilterAllWays(allWays);
-        // last is never null here because FilterAllWays always returns a list.
-        if (last.Count == 0)
+        List<LinkedList<Tile>> usableWays = FilterAllWays(allWays);
+        // usableWays is never null here because FilterAllWays always returns a list.
+        if (usableWays.Count == 0)
         {
             if (increaseDeep > 1)
             {
-                last = allWays;
+                usableWays = allWays;
             }
             else
             {
@@ -468,16 +466,16 @@ public class Board : MonoBehaviour
         var forRemove = new List<Tile>();
         while (count < amount)
         {
-            if (last == null || last.Count == 0)
+            if (usableWays == null || usableWays.Count == 0)
             {
                 DebugHelper.LogError("Error");
                 break;
             }
 
-            var way = last[0];
-            if (last.Count > 1)
+            var way = usableWays[0];
+            if (usableWays.Count > 1)
             {
-                way = last[Random.Range(0, last.Count)];
+                way = usableWays[Random.Range(0, usableWays.Count)];
             }
 
             foreach (var t in way)
@@ -496,7 +494,7 @@ public class Board : MonoBehaviour
 
             // Each path is used once. If every path runs out before amount tiles are found, the
             // loop stops with an error log.
-            last.Remove(way);
+            usableWays.Remove(way);
         }
 
         foreach (var t in forRemove)
@@ -533,8 +531,7 @@ public class Board : MonoBehaviour
         {
             if (way != null)
             {
-                var lastWay = new LinkedList<Tile>(way);
-                allWays.Add(lastWay);
+                allWays.Add(new LinkedList<Tile>(way));
             }
             return;
         }
@@ -662,7 +659,7 @@ public class Board : MonoBehaviour
             );
         }
 
-        BurnRowTileCoroutine(sorted);
+        BurnRowTiles(sorted);
     }
 
     public void BurnColumn(int index)
@@ -691,7 +688,7 @@ public class Board : MonoBehaviour
                 }
             );
         }
-        BurnColumnTileCoroutine(sorted);
+        BurnColumnTiles(sorted);
     }
 
     /// <summary>
@@ -700,7 +697,7 @@ public class Board : MonoBehaviour
     /// apart, so both burn at the same delay. With the player at x=2, the order is 2, then 1 and 3,
     /// then 0 and 4, then 5.
     /// </summary>
-    private void BurnRowTileCoroutine(List<Tile> sorted)
+    private void BurnRowTiles(List<Tile> sorted)
     {
         float burnDelay = 0.24f/4;
         float delay = -burnDelay;
@@ -729,7 +726,7 @@ public class Board : MonoBehaviour
         }
     }
 
-    private void BurnColumnTileCoroutine(List<Tile> sorted)
+    private void BurnColumnTiles(List<Tile> sorted)
     {
         float burnDelay = 0.24f / 4;
         float delay = -burnDelay;
@@ -803,14 +800,12 @@ public class Board : MonoBehaviour
 
     public List<Tile> GetFreeTiles()
     {
-        List<Tile> freetiles = tiles.FindAll(
+        return tiles.FindAll(
                 (Tile tile) =>
                 {
                     return tile.State != TileState.OCCUPIED && tile.State != TileState.PLAYER;
                 }
                );
-
-        return freetiles;
     }
 
     public Tile GetRandomOccupiedTile()
@@ -989,7 +984,7 @@ public class Board : MonoBehaviour
 
                     if (j == index)
                     {
-                        endTile.MoveTileFromTo(pos, GetTileOffset2Y(), i, height - 1);
+                        endTile.MoveTileFromTo(pos, GetTileOffsetY(), i, height - 1);
 
                         // inserted counts the filled tiles across the whole line, so the fill rule
                         // can cap how much of one new line gets occupied.
@@ -1021,7 +1016,7 @@ public class Board : MonoBehaviour
 
                     if (j == index)
                     {
-                        endTile.MoveTileFromTo(pos, (-1) * GetTileOffset2Y(), i, 0);
+                        endTile.MoveTileFromTo(pos, (-1) * GetTileOffsetY(), i, 0);
 
                         if (FillLineTile(true, endTile, inserted))
                         {
@@ -1062,7 +1057,7 @@ public class Board : MonoBehaviour
 
                     if (j == index)
                     {
-                        endTile.MoveTileFromTo(pos, GetTileOffset2X(), width - 1, i);
+                        endTile.MoveTileFromTo(pos, GetTileOffsetX(), width - 1, i);
 
                         if (FillLineTile(false, endTile, inserted))
                         {
@@ -1092,7 +1087,7 @@ public class Board : MonoBehaviour
 
                     if (j == index)
                     {
-                        endTile.MoveTileFromTo(pos, (-1) * GetTileOffset2X(), 0, i);
+                        endTile.MoveTileFromTo(pos, (-1) * GetTileOffsetX(), 0, i);
 
                         if (FillLineTile(false, endTile, inserted))
                         {
@@ -1314,16 +1309,16 @@ public class Board : MonoBehaviour
     {
         // Without shuffle the live list is passed, so the callback must not add or remove board
         // tiles.
-        var sorted = tiles;
+        var tilesToVisit = tiles;
 
         if (shuffle)
         {
-            sorted = new List<Tile>(tiles);
+            tilesToVisit = new List<Tile>(tiles);
 
-            sorted.Shuffle();
+            tilesToVisit.Shuffle();
         }
 
-        foreach (var t in sorted)
+        foreach (var t in tilesToVisit)
         {
             callback(t);
         }

@@ -772,7 +772,7 @@ public class GameController : MonoBehaviour
 
         StopTimer();
 
-        if (GetWay())
+        if (HasWay())
         {
             // When Board finds a way, the save-me or rate-us popup is offered after the delay.
             StartCoroutine(WaitAfterBlocked(gameOverDelay));
@@ -785,7 +785,7 @@ public class GameController : MonoBehaviour
 
     }
 
-    private bool GetWay()
+    private bool HasWay()
     {
         return Board.Instance.IsWay(currTile);
     }
@@ -1076,13 +1076,13 @@ public class GameController : MonoBehaviour
 
         // Only occupied and player tiles are saved. Every other tile returns to its default state
         // on restore.
-        board.ForeachTile((Tile arg1) => {
-            if (arg1.State == TileState.OCCUPIED || arg1.State == TileState.PLAYER)
+        board.ForeachTile((Tile tile) => {
+            if (tile.State == TileState.OCCUPIED || tile.State == TileState.PLAYER)
             {
                 var tileHash = new Hashtable();
-                tileHash["x"] = arg1.X;
-                tileHash["y"] = arg1.Y;
-                tileHash["s"] = arg1.State;
+                tileHash["x"] = tile.X;
+                tileHash["y"] = tile.Y;
+                tileHash["s"] = tile.State;
                 storedGameData.tiles.Add(tileHash);
             }
         });
