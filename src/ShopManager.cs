@@ -272,13 +272,13 @@ public class ShopManager : MonoBehaviour
 		
 		switch (response.code)
 		{
-			case 200:
+			case Response.CODE_OK:
 				LoadShop(response, ref error_msg);
 				break;
-			case 304:
+			case Response.CODE_NOTMODIFIED:
 				break;
-			case 401:
-			case 500:
+			case Response.CODE_AUTHREQUIRED:
+			case Response.CODE_ERROR:
 			default:
 				Debug.LogError(response.message);
 				break;
@@ -389,9 +389,8 @@ public class ShopManager : MonoBehaviour
 	public List<Product> GetProductsByCategory(string category){
 		
 		
-		var ItemsCat = new List<Product>(currentInventory.products).FindAll(p => p.categories.Contains(category));
+		return new List<Product>(currentInventory.products).FindAll(p => p.categories.Contains(category));
 		
-		return ItemsCat;
 		
 	}
 	
@@ -553,10 +552,10 @@ public class ShopManager : MonoBehaviour
 			
 		}else{
 			PopupStack.Instance.HideBlocker();
-			bool wasNotIssue = markRestorePurchase;
+			bool wasRestoring = markRestorePurchase;
 			CheckRestorePurchase(RestoreSate.Fail);
 
-			if (!wasNotIssue && error_code != "-1005")
+			if (!wasRestoring && error_code != "-1005")
 				PopupStack.Instance.OpenErrorPopup(Localization.Get("const_error_connection"));
 		}
 		

@@ -297,9 +297,9 @@ public class Tile : MonoBehaviour {
 		int deltaX = X - from.X;
 		int deltaY = Y - from.Y;
 
-		string cmp = string.Format("A({0};{1})", deltaX, deltaY);
+		string arrowName = string.Format("A({0};{1})", deltaX, deltaY);
 		foreach( var arrow in from.arrowList ) {
-			if ( arrow.gameObject.name == cmp ) {
+			if ( arrow.gameObject.name == arrowName ) {
 				TweenAlpha t = TweenAlpha.Begin( arrow.gameObject, 0.3f, show ? 1f : 0f );
 				t.method = UITweener.Method.EaseOut;
 			}
@@ -582,8 +582,8 @@ public class Tile : MonoBehaviour {
 	}
 
 	//collumn = false
-	Vector3 CheckLocalScale( bool collumn ){
-		if ( collumn ) {
+	Vector3 CheckLocalScale( bool row ){
+		if ( row ) {
 			var rowT = Board.Instance.GetRowTiles( this );
 			int notFreeCount = 0;
 			for ( int i = 0; i < rowT.Count; ++i ) {

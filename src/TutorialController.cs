@@ -57,7 +57,7 @@ public class TutorialController : MonoBehaviour
     /// </summary>
     static public readonly int[] startFieldOccupiedTiles = { 0, 0, 0, 1, 0, 2, 0, 3, 0, 5, 1, 2, 1, 3, 2, 0, 2, 2, 2, 4, 2, 5, 3, 0, 3, 1, 3, 3, 3, 4, 3, 5, 4, 0, 4, 5, 5, 0, 5, 2, 5, 3, 5, 4, 5, 5 };
     /// <summary>
-    /// Flat (x, y) pairs checked by GetUpcomingTile; a length that is not even would read past the
+    /// Flat (x, y) pairs checked by IsUpcomingTile; a length that is not even would read past the
     /// end.
     /// </summary>
     static public readonly int[] upcomingTiles = { -1, 2, -1, 4, -1, 5 };
@@ -142,7 +142,7 @@ public class TutorialController : MonoBehaviour
             tileX = tile.X >= board.width / 2 ? board.width + gameController.RightBurnedColumns + 1 : 0 - gameController.LeftBurnedColumns - 1;
         }
 
-        if (GetUpcomingTile(tileX, tileY))
+        if (IsUpcomingTile(tileX, tileY))
         {
             tile.State = TileState.OCCUPIED;
             return true;
@@ -150,7 +150,7 @@ public class TutorialController : MonoBehaviour
         else return false;
     }
 
-    bool GetUpcomingTile(int x, int y)
+    bool IsUpcomingTile(int x, int y)
     {
         for (int i = 0, end = upcomingTiles.Length; i < end; i += 2)
         {
@@ -235,7 +235,7 @@ public class TutorialController : MonoBehaviour
         while (board.IsBusy) yield return null;
 
         // Pairs are read two at a time as (x, y) from startFieldOccupiedTiles.
-        for (int i = 0, idx = startFieldOccupiedTiles.Length; i < idx; i +=2)
+        for (int i = 0, end = startFieldOccupiedTiles.Length; i < end; i +=2)
             board.GetTile(startFieldOccupiedTiles[i], startFieldOccupiedTiles[i + 1]).State = TileState.OCCUPIED;
 
         board.SpawnOccupiedTiles();

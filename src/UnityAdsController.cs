@@ -27,7 +27,7 @@ public class UnityAdsController : MonoBehaviour
     private int gamesPlayedCounter = 0;
     private int rewardableSequenceCounter = 0;
     private bool loaded = false;
-    private bool allowShowBanner = false;
+    private bool allowShowInterstitial = false;
 
     GoogleMobileAds.Api.InterstitialAd adMobInterstitial;
 
@@ -323,7 +323,7 @@ public class UnityAdsController : MonoBehaviour
         {
             DebugHelper.Log("Show Advertisement.not ready: " + (zoneId == null ? string.Empty : zoneId));
 
-            if (allowShowBanner && DeviceUtils.IsNetworkReachable && adMobInterstitial != null && adMobInterstitial.IsLoaded())
+            if (allowShowInterstitial && DeviceUtils.IsNetworkReachable && adMobInterstitial != null && adMobInterstitial.IsLoaded())
             {
                 adMobInterstitial.Show();
             }
@@ -391,10 +391,10 @@ public class UnityAdsController : MonoBehaviour
     }
 
     /// <summary>
-    /// Enables the interstitial fallback. The name aside, this sets no banner.
+    /// Enables the interstitial fallback.
     /// </summary>
     public void InitializeInterstitialAd()
     {
-        allowShowBanner = true;
+        allowShowInterstitial = true;
     }
 }
