@@ -187,7 +187,7 @@ public class ShopGoogle : ShopBase
 	
 	public void OnPurchase(ShopPurchaseResponse response){
 		
-		if (response.code == Response.CODE_OK) {
+		if (response.code == 200) {
 			GoogleIAB.consumeProduct(response.externalSku);
 			purchaseCompleteEvent(response.sku);
 		}
@@ -209,7 +209,7 @@ public class ShopGoogle : ShopBase
 	
 	public void OnPurchaseNonConsume(ShopPurchaseResponse response){
 		
-		if (response.code == Response.CODE_OK) {
+		if (response.code == 200) {
 			purchaseCompleteEvent(response.sku);
 			
 		}

@@ -16,7 +16,7 @@ public class ShopInternal : ShopBase
 	}
 	
 	private void OnPurchase(ShopPurchaseResponse response){
-		if (response.code == Response.CODE_OK)
+		if (response.code == 200)
 			purchaseCompleteEvent(response.sku);
 	}
 
