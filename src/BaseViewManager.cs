@@ -196,15 +196,13 @@ public class BaseViewManager : MonoBehaviour {
 	}
 
 	protected virtual void _OnShowViewFinished( GameObject viewObject ) {
-		var obj = viewObject;
-
-		var alpha = obj.GetComponent<TweenAlpha>();
+		var alpha = viewObject.GetComponent<TweenAlpha>();
 
 		if ( alpha != null ) {
 			alpha.value = 1f;
 		}
 
-		obj.SetActive( true );
+		viewObject.SetActive( true );
 
 		// Only a finished show clears IsViewChanging; hide completion never does.
 		IsViewChanging = false;

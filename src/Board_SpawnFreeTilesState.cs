@@ -27,20 +27,20 @@ public class Board_SpawnFreeTilesState : BaseState
         // spawn.
         tweensCount = 0;
 
-        int res = Random.Range(0, 4);
-        if (res == 0)
+        int corner = Random.Range(0, 4);
+        if (corner == 0)
         {
             StartFromTopLeft();
         }
-        else if (res == 1)
+        else if (corner == 1)
         {
             StartFromTopRight();
         }
-        else if (res == 2)
+        else if (corner == 2)
         {
             StartFromBottomLeft();
         }
-        else if (res == 3)
+        else if (corner == 3)
         {
             StartFromBottomRight();
         }
@@ -115,7 +115,7 @@ public class Board_SpawnFreeTilesState : BaseState
         tile.freeCellSprite.transform.localScale = Vector3.zero;
         TweenScale scaleTween = TweenScale.Begin(tile.freeCellSprite.gameObject, scaleDuration, Vector3.one);
         scaleTween.delay = tweenDelay;
-        scaleTween.SetOnFinished(new EventDelegate.Callback(this.OnTweenFinished));
+        scaleTween.SetOnFinished(OnTweenFinished);
     }
 
     /// <summary>

@@ -11,13 +11,13 @@ public class GameAnalyticsManager : AnalyticsInterface
     /// <summary>
     /// Scratch fields shared across calls; each LogEvent resets them before use.
     /// </summary>
-    private float f;
+    private float floatValue;
     private bool parsed = false;
-    private bool b;
+    private bool boolValue;
 
     private Dictionary<string, string> currencySign = new Dictionary<string, string>();
 
-    private string val = string.Empty;
+    private string label = string.Empty;
     private string levelNumber = string.Empty;
     public static GameAnalyticsManager Instance
     {
@@ -55,22 +55,22 @@ public class GameAnalyticsManager : AnalyticsInterface
     {
         if (parameters != null)
         {
-            f = 0f;
+            floatValue = 0f;
             parsed = false;
-            val = string.Empty;
+            label = string.Empty;
             levelNumber = string.Empty;
-            b = false;
+            boolValue = false;
 
             foreach (KeyValuePair<string, string> pair in parameters)
             {
-                parsed = float.TryParse(pair.Value, out f);
+                parsed = float.TryParse(pair.Value, out floatValue);
                 if (!parsed)
                 {
-                    parsed = bool.TryParse(pair.Value, out b);
+                    parsed = bool.TryParse(pair.Value, out boolValue);
 
                     if (!parsed)
                     {
-                        val = pair.Value;
+                        label = pair.Value;
                     }
                 }
             }
@@ -79,19 +79,19 @@ public class GameAnalyticsManager : AnalyticsInterface
             {
                 // Skips the label pair itself. Any other pair whose value equals the label is
                 // skipped too.
-                if (val != pair.Value || string.IsNullOrEmpty(val))
+                if (label != pair.Value || string.IsNullOrEmpty(label))
                 {
                     string keyvalue = pair.Value;
-                    if (bool.TryParse(pair.Value, out b))
+                    if (bool.TryParse(pair.Value, out boolValue))
                     {
-                        keyvalue = b ? "1" : "0";
+                        keyvalue = boolValue ? "1" : "0";
                     }
 
                     // Only the last text value is the label; an earlier one is no number and is
                     // not sent.
-                    if (float.TryParse(keyvalue, out f))
+                    if (float.TryParse(keyvalue, out floatValue))
                     {
-                        GameAnalytics.NewDesignEvent(eventName + ":" + (!string.IsNullOrEmpty(levelNumber) ? levelNumber + ":" : string.Empty) + (!string.IsNullOrEmpty(val) ? val + ":" : string.Empty) + pair.Key, f);
+                        GameAnalytics.NewDesignEvent(eventName + ":" + (!string.IsNullOrEmpty(levelNumber) ? levelNumber + ":" : string.Empty) + (!string.IsNullOrEmpty(label) ? label + ":" : string.Empty) + pair.Key, floatValue);
                     }
                 }
             }
@@ -101,7 +101,7 @@ public class GameAnalyticsManager : AnalyticsInterface
             GameAnalytics.NewDesignEvent(eventName);
         }
 
-        DebugHelper.Log("Parse : " + f);
+        DebugHelper.Log("Parse : " + floatValue);
     }
 
     /// <summary>

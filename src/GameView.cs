@@ -7,7 +7,7 @@ public class GameView : BaseView {
 	private int amount;
 	private bool playNewBestScoreAnimation = false;
 
-	private bool mStarted2;
+	private bool mSubscribedInStart;
 
 	public  GameObject     skipTutorialBtn;
 	public  GameObject     timeBonus;
@@ -37,7 +37,7 @@ public class GameView : BaseView {
 
 		// Skipped on the first enable because Start subscribes then; later enables subscribe here,
 		// and OnDisable always unsubscribes.
-		if ( mStarted2 ) {
+		if ( mSubscribedInStart ) {
 			GameController.Instance.onScoreChanged += OnScoreChanged;
 			GameController.Instance.onLinesBurnedChanged += OnLinesBurnedChanged;
 		}
@@ -80,8 +80,8 @@ public class GameView : BaseView {
 		// The first game is initialized before this view first starts, so its flags are taken here.
 		OnGameInitialized();
 
-		if ( !mStarted2 ) {
-			mStarted2 = true;
+		if ( !mSubscribedInStart ) {
+			mSubscribedInStart = true;
 
 			GameController.Instance.onScoreChanged += OnScoreChanged;
 			GameController.Instance.onLinesBurnedChanged += OnLinesBurnedChanged;

@@ -14,7 +14,7 @@ public class MainMenuView : BaseView {
 
 	private float tweenTime = 0.3f;
 
-    private int toggleActivated = 0;
+    private int toggleActivations = 0;
 
 	protected override void OnEnable() {
 		base.OnEnable();
@@ -44,7 +44,7 @@ public class MainMenuView : BaseView {
 		if ( flag ) {
 			// The first activation is ignored because it comes from the toggle's start state, not
 			// a user tap; the post-increment counts it.
-			if( toggleActivated++ > 0 ) {
+			if( toggleActivations++ > 0 ) {
 				selectedGameMode = GameController.GameMode.Endless;
 				PlayerPrefs.SetInt( "LastGameMode", (int)selectedGameMode );
 				PlayerPrefs.Save();
@@ -58,7 +58,7 @@ public class MainMenuView : BaseView {
 
 	public void SelectTimed( bool flag ) {
 		if ( flag ) {
-			if( toggleActivated++ > 0 ) {
+			if( toggleActivations++ > 0 ) {
 				selectedGameMode = GameController.GameMode.Timed;
 				PlayerPrefs.SetInt( "LastGameMode", (int)selectedGameMode );
 				PlayerPrefs.Save();

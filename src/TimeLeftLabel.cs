@@ -59,13 +59,12 @@ public class TimeLeftLabel : MonoBehaviour
 			label.text = string.Format ("{0:D2}:{1:D2}", ts.Minutes, ts.Seconds);
 			// A time update fades out a visible message border and hides it once the fade ends.
 			if ( border.gameObject.activeSelf ) {
-				TweenAlpha ta = border;
-				ta.from = 1;
-				ta.to = 0;
-				ta.SetOnFinished ( delegate {
+				border.from = 1;
+				border.to = 0;
+				border.SetOnFinished ( delegate {
 					border.gameObject.SetActive(false);
 				});
-				ta.enabled = true;
+				border.enabled = true;
 			}
 
 		}
@@ -100,13 +99,12 @@ public class TimeLeftLabel : MonoBehaviour
 			labelScale.ResetToBeginning();
 			labelScale.enabled = true;
 			
-			TweenAlpha alpha = border;
-			alpha.from = 0;
-			alpha.to = 1;
-			alpha.enabled = true;
+			border.from = 0;
+			border.to = 1;
+			border.enabled = true;
 			// Clears the finish handler that the time update adds, so the fade-in does not hide
 			// the border.
-			alpha.onFinished.Clear();
+			border.onFinished.Clear();
 		}
 
 	}

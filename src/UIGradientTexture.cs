@@ -61,13 +61,13 @@ public class UIGradientTexture : UIWidget {
 
 		// The getter is called once here so mGradient is non-null for the reads inside the loop.
 		for ( int i = 0, imax = gradient.colorKeys.Length; i < imax; i++ ) {
-			GradientColorKey currColorPair = mGradient.colorKeys[i];
+			GradientColorKey colorKey = mGradient.colorKeys[i];
 
-			currColor = color * currColorPair.color;
+			currColor = color * colorKey.color;
 
-			startX = Mathf.Lerp( dims.x, dims.z, currColorPair.time );
+			startX = Mathf.Lerp( dims.x, dims.z, colorKey.time );
 
-			uvStartX = currColorPair.time;
+			uvStartX = colorKey.time;
 
 			// The first and last keys add a single edge of two vertices; inner keys add four,
 			// closing one quad and opening the next.
