@@ -20,8 +20,8 @@ public class SettingsResponse : Response
         }
         if (json.Contains("z"))
         {
-            // "z" goes straight into the static GameSettings.serverTime while parsing, not into this
-            // response.
+            // "z" goes straight into the static GameSettings.serverTime while parsing, not into
+            // this response.
             GameSettings.serverTime = MiniJsonExtensions.GetInt32(json, "z");
         }
     }
